@@ -100,7 +100,7 @@ namespace VALMETRA.ArianaService
         {
             // Each call creates a new socket client and overwrites the previous one without
             // uninitializing it, so Initialize should be called once per Uninitialize.
-            client = new WebSocketClient(EngineTypes.SocketSharp);
+            client = new WebSocketClient(EngineTypes.SuperSocket);
 
             // Settings are copied at this point, so changing Settings after Initialize has no
             // effect until Initialize is called again.
@@ -109,8 +109,13 @@ namespace VALMETRA.ArianaService
             // The handler is attached before client.Initialize so that no reply can arrive before
             // it is in place.
             client.OnCallReceived += new EventOnCallReceived(client_OnCallReceived);
+            // The connection opens after client.Initialize returns, and a call sent before that is
+            // dropped, so this waits a few seconds for it.
+            Semaphore connected = new Semaphore(0, 1);
+            client.OnConnect += Session => connected.Release();
 
             client.Initialize();
+            connected.WaitOne(5000);
 
         }
         /// <summary>

@@ -21,9 +21,9 @@ namespace VALMETRA.ArianaService
                 var modules = System.Diagnostics.Process.GetCurrentProcess().Modules;
                 // Module 0 is the process's main executable, so this is the folder of the running
                 // program rather than of this assembly. Forward slashes are normalised so the last
-                // backslash always marks the folder.
-                var path = modules[0].FileName.Replace("/", "\\");
-                return path.Substring(0, path.LastIndexOf("\\"));
+                // separator always marks the folder.
+                var path = modules[0].FileName.Replace('/', System.IO.Path.DirectorySeparatorChar);
+                return path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
             }
         }
 
