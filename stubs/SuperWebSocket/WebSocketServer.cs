@@ -124,13 +124,12 @@ namespace SuperWebSocket
 		{
 			try
 			{
-				Session.Socket = await Handshake.Accept(Session.Connection.GetStream());
 				lock (Sessions)
-				{
 					if (Sessions.Count >= Config.MaxConnectionNumber)
 						throw new Exception("Too many connections.");
+				Session.Socket = await Handshake.Accept(Session.Connection.GetStream());
+				lock (Sessions)
 					Sessions.Add(Session);
-				}
 				Raise(() => NewSessionConnected?.Invoke(Session));
 
 				while (true)
