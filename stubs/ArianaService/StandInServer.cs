@@ -24,9 +24,8 @@ namespace VALMETRA.ArianaService
 		{
 			var Settings = new ArianaServerSettings();
 
-			Settings.Port = Port;
 			Server.Settings.IP = Settings.IP;
-			Server.Settings.Port = Settings.Port;
+			Server.Settings.Port = Port;
 			Server.Settings.MaxConnectionNumber = Settings.MaxConnectionNumber;
 			Server.Settings.MaxRequestLength = Settings.MaxRequestLength;
 			this.Username = Username;
