@@ -44,6 +44,7 @@ namespace SuperWebSocket
 		public event SessionHandler<WebSocketSession, CloseReason> SessionClosed;
 
 		private ServerConfig Config;
+		private IPAddress Address;
 		private ConsoleLogFactory Log;
 		private TcpListener Listener;
 		private readonly List<WebSocketSession> Sessions = new List<WebSocketSession>();
@@ -53,11 +54,14 @@ namespace SuperWebSocket
 		/// </summary>
 		public bool Setup(ServerConfig Config, object SocketServerFactory, object ReceiveFilterFactory, ConsoleLogFactory LogFactory, object ConnectionFilters, object CommandLoaders)
 		{
+			IPAddress Address = IPAddress.Any;
+
 			if (Config == null || Config.Mode != SocketMode.Tcp || Config.Port < 1 || Config.Port > 65535
 				|| Config.MaxConnectionNumber < 1 || Config.MaxRequestLength < 1
-				|| (Config.Ip != "Any" && !IPAddress.TryParse(Config.Ip, out _)))
+				|| (Config.Ip != "Any" && !IPAddress.TryParse(Config.Ip, out Address)))
 				return false;
 			this.Config = Config;
+			this.Address = Address;
 			Log = LogFactory ?? new ConsoleLogFactory();
 			return true;
 		}
@@ -71,7 +75,7 @@ namespace SuperWebSocket
 				return false;
 			try
 			{
-				Listener = new TcpListener(Config.Ip == "Any" ? IPAddress.Any : IPAddress.Parse(Config.Ip), Config.Port);
+				Listener = new TcpListener(Address, Config.Port);
 				Listener.Start();
 			}
 			catch (SocketException e)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -42,7 +42,7 @@ namespace VALMETRA.Tests
 		{
 			int Port = WebSocketTests.FreePort();
 			var Server = new StandInServer(Port, "alice", "secret");
-			var Parts = new BlockingCollection<(object, bool, string, MemoryStream, bool)>();
+			var Parts = new BlockingCollection<(object Tag, bool HasError, string TextPart, MemoryStream Wave, bool Remaining)>();
 			var Spoken = new List<(object Tag, bool HasError, string TextPart, MemoryStream Wave, bool Remaining)>();
 			try
 			{
@@ -53,7 +53,7 @@ namespace VALMETRA.Tests
 				while (Parts.TryTake(out var Part, 5000))
 				{
 					Spoken.Add(Part);
-					if (!Part.Item5)
+					if (!Part.Remaining)
 						break;
 				}
 				Client.Uninitialize();
