@@ -86,8 +86,9 @@ namespace VALMETRA.Tools
 				Size+=Name.Unserialize(Buffer, Index+Size);
 				Size+=Size2.Unserialize(Buffer, Index+Size);
 				
+				// Le membre ne lit que sa taille enregistrée : un buffer lirait sinon les membres suivants
 				if (Objects.ContainsKey((String)Name))
-					Size+=Objects[Name].Value.Unserialize(Buffer, Index+Size);
+					Size+=Objects[Name].Value.Unserialize(Buffer.AsSpan(Index+Size, Size2).ToArray(), 0);
 				else
 					Size+=Size2;
 			}

@@ -260,7 +260,12 @@ namespace VALMETRA.Tools
 			if (!typeof(T).IsEnum)
 				throw new Exception("The type of this template class id not Enumeration");
 			
-			this.Value=Array.IndexOf(Enum.GetValues(typeof(T)), Value);
+			Array	Values=Enum.GetValues(typeof(T));
+			Int32	Index=Array.IndexOf(Values, Value);
+			Int32	Raw=Index<0 ? Convert.ToInt32(Value) : 0;
+
+			// A value that is no member, such as a combination of flags, is stored after the members' indexes, or as itself when negative
+			this.Value=Index>=0 ? Index : Raw>=0 ? Values.Length+Raw : Raw;
 		}
 		
 		public static implicit operator T(SerializableEnum<T> Value)
@@ -270,7 +275,7 @@ namespace VALMETRA.Tools
 
 			if (Index>=0 && Index<Values.Length)
 				return (T)Values.GetValue(Index);
-			return (T)Enum.ToObject(typeof(T), Index);
+			return (T)Enum.ToObject(typeof(T), Index>=0 ? Index-Values.Length : Index);
 		}
 
 		public static implicit operator SerializableEnum<T>(T Value)

@@ -196,8 +196,10 @@ namespace VALMETRA.ArianaService
                     // Copies the entry under the lock so the callback below runs outside it; the
                     // copy keeps working even if the dictionary is changed meanwhile. An unknown
                     // RelatedCallID throws KeyNotFoundException here, on the websocket client's
-                    // receive path.
+                    // receive path. The entry is removed with the call's last part.
                     readTextParamsInfo = new ReadTextParamsInfo(dicReadTextParams[readTextReplyCallInfo.RelatedCallID]);
+                    if (!CallInfo.Remaining)
+                        dicReadTextParams.Remove(readTextReplyCallInfo.RelatedCallID);
                 }
                 MemoryStream waveBuffer = null;
                 // A reply may carry no audio, for example when HasError is set, in which case the
@@ -205,9 +207,7 @@ namespace VALMETRA.ArianaService
                 if (Buffer != null)
                     waveBuffer = new MemoryStream(Buffer);
                 // One request can produce several replies, one per synthesized part, so this fires
-                // once per part with Remaining telling the caller whether more parts follow. The
-                // entry for the call is never removed here, so dicReadTextParams grows by one
-                // entry per ReadText call for the life of this object.
+                // once per part with Remaining telling the caller whether more parts follow.
                 readTextParamsInfo.SpeechProcessed(readTextParamsInfo.Tag, readTextReplyCallInfo.HasError, readTextReplyCallInfo.TextPart, waveBuffer, CallInfo.Remaining);
             }
         }

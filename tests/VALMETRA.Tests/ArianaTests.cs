@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using VALMETRA.ArianaService;
 using Xunit;
@@ -56,6 +57,8 @@ namespace VALMETRA.Tests
 					if (!Part.Remaining)
 						break;
 				}
+				// After the last part the client holds nothing more of the call
+				Assert.Empty((System.Collections.IDictionary)typeof(ArianaClient).GetField("dicReadTextParams", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Client));
 				Client.Uninitialize();
 			}
 			finally

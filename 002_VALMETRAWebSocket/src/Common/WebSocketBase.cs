@@ -27,8 +27,8 @@ namespace VALMETRA.WebSocket.Common
         public event EventOnCloseConnection OnCloseConnection;
 
         /// <summary>
-        /// This list is read from send and receive paths and is guarded by lock(this) only in add,
-        /// remove and receive.
+        /// This list is read from send and receive paths and is guarded by lock(this) in add,
+        /// remove, send and receive.
         /// </summary>
         protected List<IInterceptor> InterceptorList = new List<IInterceptor>();
 
@@ -63,7 +63,7 @@ namespace VALMETRA.WebSocket.Common
         public void Send(WebSocketSession Session, WebSocketCallInfoBase JsonObject, byte[] Buffer)
         {
             // A null JsonObject still sends an empty JSON string, and the receiving side then
-            // treats the call type as unknown or fails on it.
+            // raises no call for it.
             var Item = new TransferItem();
 
             if(JsonObject!=null)
@@ -83,7 +83,8 @@ namespace VALMETRA.WebSocket.Common
 
             // Interceptors may replace the whole frame through ref, and they run in the order they
             // were added.
-            InterceptorList.ForEach(x => x.BeforeSendData(Session, ref Data));
+            lock (this)
+                InterceptorList.ForEach(x => x.BeforeSendData(Session, ref Data));
 
             Engine.Send(Session, Data);
         }
@@ -161,9 +162,9 @@ namespace VALMETRA.WebSocket.Common
                 InterceptorList.ForEach(x => x.AfterReceiveData(JsonObject, ref Buffer));
             }
 
-            // Only Call frames are raised, and Return, Exception and Unknown frames are dropped
-            // after the interceptors have seen them.
-            if (JsonObject.CallType == WebSocketCallInfoBase.Type.Call)
+            // Only Call frames are raised, and Return, Exception, Unknown and empty frames are
+            // dropped after the interceptors have seen them.
+            if (JsonObject != null && JsonObject.CallType == WebSocketCallInfoBase.Type.Call)
             {
                 var CallInfo = Item.JsonObject.Get<WebSocketCallInfo>();
                 // Session is set after deserializing because it is not meaningful on the wire, and

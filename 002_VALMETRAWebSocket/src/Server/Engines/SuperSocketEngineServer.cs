@@ -102,10 +102,11 @@ namespace VALMETRA.WebSocket.Server.Engines
         /// <param name="session"></param>
         void NewSessionConnected(WebSocketSession session)
         {
-            // The session is registered only when a handler is attached, so without a handler
-            // later data for that session throws in GetSession.
+            // The session is registered even when no handler is attached, so its data can be
+            // delivered.
+            var MySession = RegisterSession(session);
             if(OnNewConnection!=null)
-                OnNewConnection(RegisterSession(session));
+                OnNewConnection(MySession);
         }
 
         /// <summary>
@@ -115,10 +116,11 @@ namespace VALMETRA.WebSocket.Server.Engines
         /// <param name="value"></param>
         void SessionClosed(WebSocketSession session, SuperSocket.SocketBase.CloseReason value)
         {
-            // The session is unregistered only when a handler exists, and an unregistered session
+            // The session is unregistered even when no handler exists, and an unregistered session
             // passes null to it.
+            var MySession = UnregisterSession(session);
             if(OnCloseConnection!=null)
-            OnCloseConnection(UnregisterSession(session));
+            OnCloseConnection(MySession);
         }
 
         /// <summary>
