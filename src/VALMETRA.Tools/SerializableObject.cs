@@ -81,16 +81,16 @@ namespace VALMETRA.Tools
 			for (int c=0; c<(Int16)Count; ++c)
 			{
 				SerializableString		Name=new SerializableString();
-				SerializableInteger		Size2	=new SerializableInteger();
+				SerializableInteger		MemberSize=new SerializableInteger();
 
 				Size+=Name.Unserialize(Buffer, Index+Size);
-				Size+=Size2.Unserialize(Buffer, Index+Size);
+				Size+=MemberSize.Unserialize(Buffer, Index+Size);
 				
 				// Le membre ne lit que sa taille enregistrée : un buffer lirait sinon les membres suivants
 				if (Objects.ContainsKey((String)Name))
-					Size+=Objects[Name].Value.Unserialize(Buffer.AsSpan(Index+Size, Size2).ToArray(), 0);
+					Size+=Objects[Name].Value.Unserialize(Buffer.AsSpan(Index+Size, MemberSize).ToArray(), 0);
 				else
-					Size+=Size2;
+					Size+=MemberSize;
 			}
 			return	Size;
 		}

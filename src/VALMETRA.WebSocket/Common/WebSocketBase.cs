@@ -58,16 +58,16 @@ namespace VALMETRA.WebSocket.Common
         /// Sends a RPC (JsonObject) and a buffer to a specific session
         /// </summary>
         /// <param name="Session">Target session</param>
-        /// <param name="JsonObject">RPC to send</param>
+        /// <param name="CallInfo">RPC to send</param>
         /// <param name="Buffer">Buffer to send</param>
-        public void Send(WebSocketSession Session, WebSocketCallInfoBase JsonObject, byte[] Buffer)
+        public void Send(WebSocketSession Session, WebSocketCallInfoBase CallInfo, byte[] Buffer)
         {
-            // A null JsonObject still sends an empty JSON string, and the receiving side then
+            // A null CallInfo still sends an empty JSON string, and the receiving side then
             // raises no call for it.
             var Item = new TransferItem();
 
-            if(JsonObject!=null)
-                Item.JsonObject = new Common.JsonObject(Newtonsoft.Json.JsonConvert.SerializeObject(JsonObject));
+            if(CallInfo!=null)
+                Item.JsonObject = new JsonObject(Newtonsoft.Json.JsonConvert.SerializeObject(CallInfo));
 
             if (Buffer != null)
             {
@@ -144,7 +144,7 @@ namespace VALMETRA.WebSocket.Common
 
             // The frame is first read as the base type only to learn CallType, and the full type
             // is read again below.
-            var JsonObject = Item.JsonObject.Get<WebSocketCallInfoBase>();
+            var Call = Item.JsonObject.Get<WebSocketCallInfoBase>();
 
             byte[] Buffer = null;
 
@@ -159,12 +159,12 @@ namespace VALMETRA.WebSocket.Common
             {
                 // AfterReceiveData runs for every frame, and may replace the buffer before the
                 // call is dispatched.
-                InterceptorList.ForEach(x => x.AfterReceiveData(JsonObject, ref Buffer));
+                InterceptorList.ForEach(x => x.AfterReceiveData(Call, ref Buffer));
             }
 
             // Only Call frames are raised, and Return, Exception, Unknown and empty frames are
             // dropped after the interceptors have seen them.
-            if (JsonObject != null && JsonObject.CallType == WebSocketCallInfoBase.Type.Call)
+            if (Call != null && Call.CallType == WebSocketCallInfoBase.Type.Call)
             {
                 var CallInfo = Item.JsonObject.Get<WebSocketCallInfo>();
                 // Session is set after deserializing because it is not meaningful on the wire, and
