@@ -87,7 +87,7 @@ namespace VALMETRA.Tools
 				Size+=MemberSize.Unserialize(Buffer, Index+Size);
 				
 				// Le membre ne lit que sa taille enregistrée : un buffer lirait sinon les membres suivants
-				if (Objects.ContainsKey((String)Name))
+				if (Objects.ContainsKey(Name))
 					Size+=Objects[Name].Value.Unserialize(Buffer.AsSpan(Index+Size, MemberSize).ToArray(), 0);
 				else
 					Size+=MemberSize;

@@ -100,7 +100,7 @@ namespace VALMETRA.Tools
 			return ObjectSize;
 		}
 		
-		private	static	Int32	ObjectSize=BitConverter.GetBytes((Int32)0).Length;
+		private	static	Int32	ObjectSize=BitConverter.GetBytes(0).Length;
 		private Int32	Value;
 	}
 	
@@ -193,7 +193,7 @@ namespace VALMETRA.Tools
 			return ObjectSize;
 		}
 
-		private	static	Int32	ObjectSize=BitConverter.GetBytes((Boolean)false).Length;
+		private	static	Int32	ObjectSize=BitConverter.GetBytes(false).Length;
 		private Boolean	Value;
 	}
 	
@@ -298,7 +298,7 @@ namespace VALMETRA.Tools
 			return Value.GetObjectSize();
 		}
 
-		private	static	Int32				ObjectSize=BitConverter.GetBytes((Int32)0).Length;
+		private	static	Int32				ObjectSize=BitConverter.GetBytes(0).Length;
 		private SerializableInteger	Value=0;
 	}
 	
@@ -352,8 +352,7 @@ namespace VALMETRA.Tools
 		
 		static	SerializableGuid()
 		{
-			Guid g=Guid.Empty;
-			ObjectSize=g.ToByteArray().Length;
+			ObjectSize=Guid.Empty.ToByteArray().Length;
 		}
 	}
 

@@ -31,10 +31,7 @@ namespace VALMETRA.WebSocket.Common
         /// <param name="JsonMessage"></param>
         public JsonObject(string JsonMessage)
         {
-            this.JsonMessage = "";
-
-            // This assignment converts the string to the serializable type and replaces the empty
-            // default set just above.
+            // This assignment converts the string to the serializable type.
             this.JsonMessage = JsonMessage;
             // The field is registered through a lambda, so the list sees the value of the field at
             // serialization time.
